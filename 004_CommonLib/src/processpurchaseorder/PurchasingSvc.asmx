@@ -1,0 +1,1 @@
+<%@ WebService Language="c#" Codebehind="PurchaseOrderService.asmx.cs" Class="processpurchaseorder.PurchasingSvc" %>

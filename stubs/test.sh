@@ -1,0 +1,11 @@
+#!/usr/bin/env bash
+# Installs what the project needs (Debian's packages, as root), builds the solution and runs
+# its tests under Xvfb.
+set -euo pipefail
+cd "$(dirname "$0")/.."
+if [ "$(id -u)" = 0 ]; then
+	DEBIAN_FRONTEND=noninteractive apt-get install -y -qq mono-complete mono-xsp4 xvfb xauth \
+		krb5-kdc krb5-user libsqlite3-0 >/dev/null
+fi
+dotnet build Backend.slnx
+xvfb-run -a dotnet test Backend.slnx --no-build
