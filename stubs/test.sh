@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
-# Installs what the project needs (Debian's packages, as root), builds the solution and runs
-# its tests under Xvfb.
+# Installs what the project needs (Debian's packages, as root), builds the solution, starts the
+# stand-ins (stubs/start.sh) and runs the tests under Xvfb.
 set -euo pipefail
 cd "$(dirname "$0")/.."
 if [ "$(id -u)" = 0 ]; then
@@ -8,4 +8,5 @@ if [ "$(id -u)" = 0 ]; then
 		krb5-kdc krb5-user libsqlite3-0 >/dev/null
 fi
 dotnet build Backend.slnx
+. stubs/start.sh
 xvfb-run -a dotnet test Backend.slnx --no-build
