@@ -4,7 +4,10 @@
 # - a Kerberos realm of the project's own (Debian's krb5-kdc) in a scratch folder, with the
 #   principal MSSQLSvc/localhost and a ticket for the user who runs it, for Integrated Security;
 # - test certificates with their private keys in Mono's LocalMachine "My" store;
-# - the SQL Server stand-in (stubs/SqlServer) on localhost:1433, with schema.sql.
+# - the SQL Server stand-in (stubs/SqlServer) on localhost:1433, with schema.sql;
+# - the web services on port 80: nginx hands /processpurchaseorder (the supplier's service) and
+#   /ReceiveInvoice (stubs/ReceiveInvoice) to Mono's fastcgi-mono-server4 (Debian's xsp4 no longer
+#   starts with Mono 6.8's Mono.Security).
 # Build the solution first.
 backend=$(cd "$(dirname "${BASH_SOURCE[0]}")/.." && pwd)
 run=${BACKEND_RUN:-/tmp/backend}
@@ -63,3 +66,36 @@ if ! (exec 3<>/dev/tcp/localhost/1433) 2>/dev/null; then
 	mono "$backend/stubs/SqlServer/bin/Debug/SqlServer.exe" "$backend/schema.sql" > "$run/sqlserver.log" 2>&1 &
 	for i in $(seq 50); do (exec 3<>/dev/tcp/localhost/1433) 2>/dev/null && break; sleep 0.2; done
 fi
+
+if ! pgrep -f fastcgi-mono-server4 >/dev/null; then
+	rm -f "$run/fastcgi.sock"
+	fastcgi-mono-server4 --socket=unix --filename="$run/fastcgi.sock" \
+		--applications="/processpurchaseorder:$backend/004_CommonLib/src/processpurchaseorder,/ReceiveInvoice:$backend/stubs/ReceiveInvoice" \
+		> "$run/fastcgi.log" 2>&1 &
+fi
+if ! pgrep -f "nginx -c $run/nginx.conf" >/dev/null; then
+	cat > "$run/nginx.conf" <<CONF
+user root;
+pid $run/nginx.pid;
+error_log $run/nginx.log;
+events {
+}
+http {
+	access_log off;
+	server {
+		listen localhost:80;
+		location / {
+			include /etc/nginx/fastcgi_params;
+			fastcgi_param PATH_INFO "";
+			fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
+			fastcgi_pass unix:$run/fastcgi.sock;
+		}
+	}
+}
+CONF
+	nginx -c "$run/nginx.conf"
+fi
+for i in $(seq 100); do
+	curl -s -o /dev/null -f "http://localhost/processpurchaseorder/PurchasingSvc.asmx?wsdl" && break
+	sleep 0.3
+done

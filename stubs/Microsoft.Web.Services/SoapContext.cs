@@ -70,11 +70,11 @@ namespace Microsoft.Web.Services
 					Convert.ToBase64String(token.Certificate.Certificate.RawData));
 				binary.SetAttribute("ValueType", "wsse:X509v3");
 				binary.SetAttribute("EncodingType", "wsse:Base64Binary");
-				binary.SetAttribute("Id", WsuNs, token.Id);
+				SetId(binary, token.Id);
 			}
 
 			string bodyId = "Id-" + Guid.NewGuid().ToString();
-			body.SetAttribute("Id", WsuNs, bodyId);
+			SetId(body, bodyId);
 			foreach (object element in security.Elements)
 			{
 				Signature signature = element as Signature;
@@ -83,6 +83,12 @@ namespace Microsoft.Web.Services
 				else
 					Encrypt(body, (X509SecurityToken)((SecurityEncryptedData)element).SecurityToken);
 			}
+		}
+
+		/// <summary>Sets wsu:Id with its prefix, so the element canonicalizes the same once it is sent.</summary>
+		static void SetId(XmlElement element, string id)
+		{
+			element.SetAttributeNode(element.OwnerDocument.CreateAttribute("wsu", "Id", WsuNs)).Value = id;
 		}
 
 		static XmlElement AppendElement(XmlElement parent, string prefix, string name, string ns, string text)

@@ -15,15 +15,35 @@ namespace Backend.Tests
 			Assert.Equal("", correlation.RetrieveCorrelationInfo(Guid.NewGuid().ToString()));
 		}
 
-		/// <summary>The DSN settings come from this test assembly's App.config.</summary>
+		/// <summary>Runs CommonLib's Correlation in an AppDomain whose config is this assembly's App.config, as a
+		/// program's own config would be: in the domain the other tests share, Mono at times lost those settings.</summary>
+		public class CommonLibCorrelation : MarshalByRefObject
+		{
+			public string[] CreateAndRetrieve(string order)
+			{
+				CommonLib.Database.Correlation correlation = new CommonLib.Database.Correlation();
+				correlation.CreateCorrelationInfo("instance-2", "queue-9", order);
+				return new string[] { correlation.RetrieveCorrelationInfo(order), correlation.RetrieveCorrelationInfo(null) };
+			}
+		}
+
 		[Fact]
 		public void CommonLibCorrelationGivesBackTheQueueId()
 		{
-			string order = Guid.NewGuid().ToString();
-			CommonLib.Database.Correlation correlation = new CommonLib.Database.Correlation();
-			correlation.CreateCorrelationInfo("instance-2", "queue-9", order);
-			Assert.Equal("queue-9", correlation.RetrieveCorrelationInfo(order));
-			Assert.Equal("", correlation.RetrieveCorrelationInfo(null));
+			AppDomainSetup setup = new AppDomainSetup();
+			setup.ApplicationBase = AppDomain.CurrentDomain.BaseDirectory;
+			setup.ConfigurationFile = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile;
+			AppDomain program = AppDomain.CreateDomain("CommonLib", null, setup);
+			try
+			{
+				CommonLibCorrelation correlation = (CommonLibCorrelation)program.CreateInstanceAndUnwrap(
+					typeof(CommonLibCorrelation).Assembly.FullName, typeof(CommonLibCorrelation).FullName);
+				Assert.Equal(new string[] { "queue-9", "" }, correlation.CreateAndRetrieve(Guid.NewGuid().ToString()));
+			}
+			finally
+			{
+				AppDomain.Unload(program);
+			}
 		}
 	}
 }
