@@ -17,8 +17,17 @@ namespace Microsoft.Web.Services
 {
 	public class WebServicesExtension : SoapExtension
 	{
+		static readonly X509CertificateStore store = OpenStore();
 		Stream wire;
 		Stream chained;
+
+		/// <summary>The store is opened once: each opening pins a handle for as long as the process lives.</summary>
+		static X509CertificateStore OpenStore()
+		{
+			X509CertificateStore machine = X509CertificateStore.LocalMachineStore(X509CertificateStore.MyStore);
+			machine.OpenRead();
+			return machine;
+		}
 
 		public override object GetInitializer(Type serviceType)
 		{
@@ -54,8 +63,6 @@ namespace Microsoft.Web.Services
 					XmlDocument envelope = new XmlDocument();
 					envelope.PreserveWhitespace = true;
 					envelope.Load(wire);
-					X509CertificateStore store = X509CertificateStore.LocalMachineStore(X509CertificateStore.MyStore);
-					store.OpenRead();
 					HttpContext.Current.Items["RequestSoapContext"] = SoapContext.Read(envelope, store);
 					envelope.Save(chained);
 					if (message.OneWay && Type.GetType("Mono.Runtime") != null)
