@@ -25,15 +25,17 @@ namespace Man_SendPO
 		//and queueID needed for archiving, and the purchase order id for the correlation key
 		public void CreateCorrelationInfo(string skedid, string queueid, string purchaseorderid)
 		{
-			// The command and the connection opened by Connect are never closed here, so each call
-			// holds a pooled connection until garbage collection.
+			// The connection opened by Connect goes back to the pool when the command has run.
 			SqlCommand cmd=new SqlCommand("usp_CreateCorrelationInfo");
-			cmd.Connection=Connect();
-			cmd.CommandType=System.Data.CommandType.StoredProcedure;
-			cmd.Parameters.Add(new SqlParameter("@SkedId", skedid));
-			cmd.Parameters.Add(new SqlParameter("@QueueId", queueid));
-			cmd.Parameters.Add(new SqlParameter("@PurchaseOrderId", purchaseorderid));
-			cmd.ExecuteNonQuery();
+			using(SqlConnection conn=Connect())
+			{
+				cmd.Connection=conn;
+				cmd.CommandType=System.Data.CommandType.StoredProcedure;
+				cmd.Parameters.Add(new SqlParameter("@SkedId", skedid));
+				cmd.Parameters.Add(new SqlParameter("@QueueId", queueid));
+				cmd.Parameters.Add(new SqlParameter("@PurchaseOrderId", purchaseorderid));
+				cmd.ExecuteNonQuery();
+			}
 		}
 
 		public string RetrieveCorrelationInfo(string correlation_key)
@@ -41,15 +43,19 @@ namespace Man_SendPO
 			// Only the first matching row is used; if several rows share a purchase order id,
 			// which QueueId is returned is not fixed by this query.
 			string querystring="select QueueId From tblCorrelationInfo Where PurchaseOrderId = @PurchaseOrderId";
-			SqlCommand command=new SqlCommand(querystring, Connect());
-			// A null key is sent as an empty string, so a null or unmatched id both yield an empty
-			// result rather than an exception.
-			command.Parameters.Add(new SqlParameter("@PurchaseOrderId", correlation_key == null ? "" : correlation_key));
-			SqlDataReader reader=command.ExecuteReader();
-			if(reader.Read())
-				return(reader.GetString(0));
-			else
-				return "";
+			// Closing the connection on either return closes the reader too.
+			using(SqlConnection conn=Connect())
+			{
+				SqlCommand command=new SqlCommand(querystring, conn);
+				// A null key is sent as an empty string, so a null or unmatched id both yield an empty
+				// result rather than an exception.
+				command.Parameters.Add(new SqlParameter("@PurchaseOrderId", correlation_key == null ? "" : correlation_key));
+				SqlDataReader reader=command.ExecuteReader();
+				if(reader.Read())
+					return(reader.GetString(0));
+				else
+					return "";
+			}
 		}
 	}
 }

@@ -9,10 +9,13 @@ namespace Backend.Tests
 		public void ManufacturerCorrelationGivesBackTheQueueId()
 		{
 			string order = Guid.NewGuid().ToString();
+			int open = Databases.OpenConnections();
 			Man_SendPO.Correlation correlation = new Man_SendPO.Correlation();
 			correlation.CreateCorrelationInfo("instance-1", "queue-7", order);
 			Assert.Equal("queue-7", correlation.RetrieveCorrelationInfo(order));
 			Assert.Equal("", correlation.RetrieveCorrelationInfo(Guid.NewGuid().ToString()));
+			// Each call hands its connection back to the pool, which keeps one at the most.
+			Assert.InRange(Databases.OpenConnections(), 0, open + 1);
 		}
 
 		/// <summary>Runs CommonLib's Correlation in an AppDomain whose config is this assembly's App.config, as a
@@ -38,7 +41,9 @@ namespace Backend.Tests
 			{
 				CommonLibCorrelation correlation = (CommonLibCorrelation)program.CreateInstanceAndUnwrap(
 					typeof(CommonLibCorrelation).Assembly.FullName, typeof(CommonLibCorrelation).FullName);
+				int open = Databases.OpenConnections();
 				Assert.Equal(new string[] { "queue-9", "" }, correlation.CreateAndRetrieve(Guid.NewGuid().ToString()));
+				Assert.InRange(Databases.OpenConnections(), 0, open + 1);
 			}
 			finally
 			{

@@ -1,5 +1,7 @@
 using System;
 using System.Data.SqlClient;
+using System.IO;
+using System.Linq;
 using Microsoft.Web.Services.Security.X509;
 using Xunit;
 
@@ -20,6 +22,13 @@ namespace Backend.Tests
 					command.Parameters.Add(new SqlParameter("@value", value));
 				command.ExecuteNonQuery();
 			}
+		}
+
+		/// <summary>Connections to the SQL Server stand-in that are open on this machine, from any process.</summary>
+		public static int OpenConnections()
+		{
+			return File.ReadLines("/proc/net/tcp").Select(line => line.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
+				.Count(fields => fields[2].EndsWith(":0599") && fields[3] == "01");
 		}
 
 		/// <summary>Stores the key identifiers of the named test certificates in one party's database.</summary>

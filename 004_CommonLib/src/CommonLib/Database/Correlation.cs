@@ -41,14 +41,17 @@ namespace CommonLib.Database
             //create db command
             SqlCommand cmd = new SqlCommand("usp_CreateCorrelationInfo");
 
-            //make connection to the database
-            cmd.Connection = Connect();
-            cmd.CommandType = CommandType.StoredProcedure;
-            cmd.Parameters.Add(new SqlParameter("@SkedId", skedid));
-            cmd.Parameters.Add(new SqlParameter("@QueueId", queueid));
-            cmd.Parameters.Add(new SqlParameter("@PurchaseOrderId", purchaseorderid));
+            //make connection to the database, closed when the command has run
+            using (SqlConnection conn = Connect())
+            {
+                cmd.Connection = conn;
+                cmd.CommandType = CommandType.StoredProcedure;
+                cmd.Parameters.Add(new SqlParameter("@SkedId", skedid));
+                cmd.Parameters.Add(new SqlParameter("@QueueId", queueid));
+                cmd.Parameters.Add(new SqlParameter("@PurchaseOrderId", purchaseorderid));
 
-            cmd.ExecuteNonQuery();
+                cmd.ExecuteNonQuery();
+            }
         }
 
         /// <summary>
@@ -59,20 +62,24 @@ namespace CommonLib.Database
         {
             string sql_command = "select QueueId From tblCorrelationInfo Where PurchaseOrderId = @PurchaseOrderId";
 
-            // create db command
-            SqlCommand cmd = new SqlCommand(sql_command, Connect());
-            cmd.Parameters.Add(new SqlParameter("@PurchaseOrderId", correlation_key ?? String.Empty));
+            // closing the connection closes the reader too
+            using (SqlConnection conn = Connect())
+            {
+                // create db command
+                SqlCommand cmd = new SqlCommand(sql_command, conn);
+                cmd.Parameters.Add(new SqlParameter("@PurchaseOrderId", correlation_key ?? String.Empty));
 
-            //execute the db command
-            SqlDataReader objDataReader = cmd.ExecuteReader();
+                //execute the db command
+                SqlDataReader objDataReader = cmd.ExecuteReader();
 
-            string queueid;
+                string queueid;
 
-            // Check the results to see if the specified id was found or not
-            if (objDataReader.Read()) queueid = objDataReader.GetString(0);
-            else queueid = "";
+                // Check the results to see if the specified id was found or not
+                if (objDataReader.Read()) queueid = objDataReader.GetString(0);
+                else queueid = "";
 
-            return queueid;
+                return queueid;
+            }
         }
     }
 }
