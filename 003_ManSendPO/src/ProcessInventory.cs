@@ -24,9 +24,12 @@ namespace Man_SendPO
 			Correlation correlation = new Correlation();
 			correlation.CreateCorrelationInfo(instance, queueid, purchaseOrder.PurchaseOrderId.ToString());
 
-			Security security = new Security();
-			X509SecurityToken tokenSigner = security.GetSecurityTokenForSigning();
-			X509SecurityToken tokenCrypt = security.GetSecurityTokenForEncryption();
+			X509SecurityToken tokenSigner, tokenCrypt;
+			using (Security security = new Security())
+			{
+				tokenSigner = security.GetSecurityTokenForSigning();
+				tokenCrypt = security.GetSecurityTokenForEncryption();
+			}
 
 			PurchasingSvc srv = new PurchasingSvc();
 			SoapContext context = srv.RequestSoapContext;

@@ -8,7 +8,7 @@ namespace Man_SendPO
 	/// <summary>
 	/// Summary description for Security.
 	/// </summary>
-	public class Security {
+	public class Security : IDisposable {
 		
 		/// these manage the connection to certificate data in SQL Server
 		X509CertificateStore store;
@@ -28,8 +28,8 @@ namespace Man_SendPO
 			// create SQL Connection
 			connection=new SqlConnection(sqlconnstring);
 			try	{
-				// The connection stays open for the life of this object and is shared by every key
-				// lookup, so one instance must not run two lookups at once.
+				// The connection stays open until Dispose and is shared by every key lookup, so
+				// one instance must not run two lookups at once.
 				connection.Open();
 			} catch (Exception e) {
 				// Any open failure is wrapped in an ApplicationException, with the original kept
@@ -39,6 +39,10 @@ namespace Man_SendPO
 					string.Format ("Connection error, inner message {0}",
 					message), e);
 			}
+		}
+		
+		public void Dispose() {
+			connection.Close();
 		}
 		
 		// load the key identifier from the database for a X509SecurityToken

@@ -24,14 +24,18 @@ namespace Backend.Tests
 			return order;
 		}
 
+		static void Send(PurchaseOrder order)
+		{
+			StringWriter document = new StringWriter();
+			new XmlSerializer(typeof(PurchaseOrder)).Serialize(document, order);
+			new SendPO().ProcessInventory(document.ToString(), "instance-3", "queue-3");
+		}
+
 		[Fact]
 		public void SignedAndEncryptedOrderComesBackAsASignedInvoice()
 		{
 			PurchaseOrder order = TwoItemOrder();
-			StringWriter document = new StringWriter();
-			new XmlSerializer(typeof(PurchaseOrder)).Serialize(document, order);
-
-			new SendPO().ProcessInventory(document.ToString(), "instance-3", "queue-3");
+			Send(order);
 
 			Assert.Equal("queue-3", new Correlation().RetrieveCorrelationInfo(order.PurchaseOrderId.ToString()));
 			XmlDocument invoice = new XmlDocument();
@@ -47,6 +51,17 @@ namespace Backend.Tests
 			Assert.Equal("100", second.GetAttribute("QuantityOrdered"));
 			Assert.Equal("Hex nut M10", second.GetAttribute("Description"));
 			Assert.Equal("12.25", second.GetAttribute("ExtendedPrice"));
+		}
+
+		[Fact]
+		public void OrdersLeaveNoDatabaseConnectionOpen()
+		{
+			Send(TwoItemOrder());
+			int open = Databases.OpenConnections();
+			PurchaseOrder order = TwoItemOrder();
+			Send(order);
+			Assert.True(File.Exists(Path.Combine(Invoices, order.PurchaseOrderId + ".xml")));
+			Assert.InRange(Databases.OpenConnections(), 0, open);
 		}
 
 		[Fact]

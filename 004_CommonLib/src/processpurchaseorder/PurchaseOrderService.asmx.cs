@@ -91,11 +91,13 @@ namespace processpurchaseorder
 				SoapContext rcntx = srv.RequestSoapContext;
 				rcntx.Timestamp.Ttl = messageTTL;
 				
-				// create a new security object
-				Security security = new Security();
-
-				// get our security token for signing the message
-				X509SecurityToken tokenSigner = security.GetSecurityTokenForSigning();
+				// create a new security object, whose connection is closed once the token is read
+				X509SecurityToken tokenSigner;
+				using (Security security = new Security())
+				{
+					// get our security token for signing the message
+					tokenSigner = security.GetSecurityTokenForSigning();
+				}
 
 				// encrypt for the sender of the purchase order
 				X509SecurityToken tokenCrypt = tokenSignature;

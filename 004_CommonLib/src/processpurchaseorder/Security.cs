@@ -8,9 +8,10 @@ namespace processpurchaseorder
 {
 	/// <summary>
 	/// Finds this service's certificates in the local machine "My" store by key identifiers read
-	/// from the dbSupplierCertificates database. The constructor opens both.
+	/// from the dbSupplierCertificates database. The constructor opens both; Dispose closes the
+	/// connection.
 	/// </summary>
-	public class Security
+	public class Security : IDisposable
 	{
 		private X509CertificateStore store;
 		private SqlConnection connection;
@@ -40,6 +41,11 @@ namespace processpurchaseorder
 			}
 
 
+		}
+
+		public void Dispose()
+		{
+			connection.Close();
 		}
 
 		/// <summary>
