@@ -57,6 +57,7 @@ namespace Man_SendPO
 				reader.Close();
 				return keyIdentifier;
 			} else {
+				reader.Close();
 				// If no key identifier is found, throw an ApplicationException.
 				throw new ApplicationException(string.Format ("Certificate ID not found for {0}", type)
 					);

@@ -61,7 +61,10 @@ namespace processpurchaseorder
 			if (RecordReader.Read()) 
 				key_id = RecordReader.GetString(0); 
 			else
+			{
+				RecordReader.Close();
 				throw(new ApplicationException(string.Format( "Certificate ID not found for {0}",type)));
+			}
 
 			RecordReader.Close();
 			return key_id;
