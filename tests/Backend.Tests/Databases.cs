@@ -24,7 +24,7 @@ namespace Backend.Tests
 			}
 		}
 
-		/// <summary>Connections to the SQL Server stand-in that are open on this machine, from any process.</summary>
+		/// <summary>Connections to the SQL Server stand-in (port 1433, 0599 in hex) that are open on this machine, from any process.</summary>
 		public static int OpenConnections()
 		{
 			return File.ReadLines("/proc/net/tcp").Select(line => line.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))

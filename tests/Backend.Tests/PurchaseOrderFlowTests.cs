@@ -56,6 +56,7 @@ namespace Backend.Tests
 		[Fact]
 		public void OrdersLeaveNoDatabaseConnectionOpen()
 		{
+			// The first order fills the pools, on both sides; the second must find its connections there.
 			Send(TwoItemOrder());
 			int open = Databases.OpenConnections();
 			PurchaseOrder order = TwoItemOrder();
