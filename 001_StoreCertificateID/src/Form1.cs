@@ -38,7 +38,7 @@ namespace StoreCertificateID
 		{
 			InitializeComponent();
 			store = X509CertificateStore.LocalMachineStore("My");
-			bool ok = store.OpenRead();
+			store.OpenRead();
 		}
 		protected override void OnLoad( System.EventArgs e)
 		{

@@ -19,7 +19,7 @@ namespace Man_SendPO
 			store = X509CertificateStore.LocalMachineStore(X509CertificateStore.MyStore);
 			// The result of OpenRead is not checked; if the store fails to open, the failure only
 			// shows up later at certificate lookup.
-			bool openResult = store.OpenRead();
+			store.OpenRead();
 			
 			string server="localhost";
 			string database="dbManufacturerCertificates";

@@ -21,7 +21,7 @@ namespace processpurchaseorder
 		{
 			// get access to the machine certificates			
 			store = X509CertificateStore.LocalMachineStore( "My" );
-			bool ss = store.OpenRead();
+			store.OpenRead();
 			string strServer   = "localhost";
 			string strDatabase = "dbSupplierCertificates";
 			string strConn = "Initial Catalog = " + strDatabase + ";Data Source = " + strServer + ";Integrated Security=SSPI;";
