@@ -34,10 +34,9 @@ namespace Man_SendPO
 			} catch (Exception e) {
 				// Any open failure is wrapped in an ApplicationException, with the original kept
 				// as the inner exception.
-				string message = e.Message;
 				throw new ApplicationException(
 					string.Format ("Connection error, inner message {0}",
-					message), e);
+					e.Message), e);
 			}
 		}
 		

@@ -36,8 +36,7 @@ namespace processpurchaseorder
 			}
 			catch(System.Exception ex)
 			{
-				string ss1 = ex.Message;
-				throw new ApplicationException(string.Format("COnnection error inner {0}",ss1),ex);
+				throw new ApplicationException(string.Format("COnnection error inner {0}",ex.Message),ex);
 			}
 
 
